@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace GarvaNor
+{
+    public static class ListHelper
+    {
+        public static string ToString<T>(IEnumerable<T> items, Func<T, string> strFunc, string sperarator)
+        {
+            StringBuilder sb = new StringBuilder();
+            if (items != null)
+            {
+                foreach (T item in items)
+                {
+                    if (sb.Length > 0)
+                    {
+                        sb.Append(sperarator);
+                    }
+                    string text = strFunc == null ? null : strFunc(item);
+                    if (text == null)
+                    {
+                        text = item == null ? null : item.ToString();
+                    }
+                    sb.Append(text);
+                }
+            }
+            return sb.ToString();
+        }
+
+        public static string ToString<T>(IEnumerable<T> items, string sperarator)
+        {
+            return ToString(items, a => a.ToString(), sperarator);
+        }
+
+        public static string ToString<T>(IEnumerable<T> items)
+        {
+            return ToString(items, a => a.ToString(), ",");
+        }
+    }
+}
