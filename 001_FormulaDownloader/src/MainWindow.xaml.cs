@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using FormulaDownloader.Formula;
 
 namespace FormulaDownloader
 {

@@ -173,7 +173,7 @@ namespace GarvaNor
         {
             return GetList<T>(dt, ignoreCase);
         }
-        public static DataTable FromList<T>(IEnumerable<T> list)
+        public static DataTable FromList<T>(this IEnumerable<T> list)
         {
             return FromList<T>(list, null, null, false);
         }

@@ -1,5 +1,4 @@
 using GarvaNor;
-using GarvaNor.UserControls;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,9 @@
+namespace GarvaNor
+{
+    public enum EIOType
+    {
+        Unknow,
+        Com,
+        Net,
+    }
+}
