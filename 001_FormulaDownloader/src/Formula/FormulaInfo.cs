@@ -212,7 +212,6 @@ namespace FormulaDownloader.Formula
         [XmlIgnore]
         public Unit[] WeightUnits { get; } = new Unit[1];
 
-        [XmlIgnore]
         public Unit WeightUnit
         {
             get
@@ -231,8 +230,8 @@ namespace FormulaDownloader.Formula
         }
 
         /// <summary>
-        /// Setting either flag, whether true or false, always selects that unit, which lets
-        /// radio-button bindings work.
+        /// Setting either flag to true selects that unit; false does nothing, so an unchecked
+        /// radio button cannot flip the unit back.
         /// </summary>
         [XmlIgnore]
         public bool IsWeightUnitGram
@@ -243,7 +242,7 @@ namespace FormulaDownloader.Formula
             }
             set
             {
-                WeightUnit = Unit.g;
+                if (value) { WeightUnit = Unit.g; }
             }
         }
 
@@ -257,7 +256,7 @@ namespace FormulaDownloader.Formula
 
             set
             {
-                WeightUnit = Unit.oz;
+                if (value) { WeightUnit = Unit.oz; }
             }
         }
         #endregion
