@@ -59,7 +59,7 @@ namespace GarvaNor
                 {
                     if (colMap == null || colMap.ContainsKey(dt.Columns[i].ColumnName))
                     {
-                        line.Append(dt.Columns[i].ColumnName + ",");
+                        line.Append((colMap?[dt.Columns[i].ColumnName] ?? dt.Columns[i].ColumnName) + ",");
                     }
                 }
                 sw.WriteLine(line.ToString());                
@@ -79,6 +79,7 @@ namespace GarvaNor
                         string item = items[i] == null ? "" : items[i].ToString();
                         if (dt.Columns[i].DataType == typeof(string))
                         {
+                            item = item.Replace("\"", "\"\"");
                             if (regex.IsMatch(item))
                             {
                                 line.Append(string.Format("{0}'{1} {2}{3}", Quotation, item, Quotation, Delimiter));
@@ -225,6 +226,8 @@ namespace GarvaNor
             }
         }
 
+        private static readonly Regex LeadingZeroMark = new Regex("^'0[0-9]* $");
+
         private static List<string> SplitToFields(string line)
         {
             int keywordLen = 0;
@@ -234,6 +237,12 @@ namespace GarvaNor
             {
                 string keyword = keywordLen > 0 ? line.Substring(startPos, keywordLen) : "";
                 keyword = TrimField(keyword);
+                // Export writes a string such as 0123 as "'0123 " so that spreadsheets keep its
+                // zeros; the mark is taken off again here.
+                if (LeadingZeroMark.IsMatch(keyword))
+                {
+                    keyword = keyword.Substring(1, keyword.Length - 2);
+                }
                 retVal.Add(keyword);
                 startPos += (keywordLen + 1);
             }

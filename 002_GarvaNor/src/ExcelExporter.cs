@@ -100,9 +100,8 @@ namespace GarvaNor
 
         public static void Export(DataTable dt, string filePathName)
         {
-            // TableName is never null on a DataTable, so the fallback applies only in theory; an
-            // empty name reaches the SQL.
-            Export(dt, filePathName, dt.TableName != null ? dt.TableName : "Sheet1");
+            // TableName is "" when unset, which would give "CREATE TABLE []".
+            Export(dt, filePathName, string.IsNullOrEmpty(dt.TableName) ? "Sheet1" : dt.TableName);
         }
         public static void Export(DataTable dt, string filePathName, string sheetName)
         {
@@ -121,7 +120,7 @@ namespace GarvaNor
         }
         public static void Export(DataTable dt, OleDbConnection conn)
         {
-            Export(dt, conn, dt.TableName != null ? dt.TableName : "Sheet1", null);
+            Export(dt, conn, string.IsNullOrEmpty(dt.TableName) ? "Sheet1" : dt.TableName, null);
         }
         public static void Export(DataTable dt, OleDbConnection conn, string sheetName, Dictionary<string, string> colMap)
         {

@@ -35,9 +35,9 @@ namespace GarvaNor
                     desFileStream = File.OpenWrite(desFile);
                     beginPos = desFileStream.Length; //如果本地文件已存在,令开始位置等于文件长度。
                     var httpLength = GetHttpLength(url); //获取服务器端资源的总长度。
-                    // GetHttpLength gives 0 when the HEAD request fails or is not 200, so an
-                    // existing empty file also returns here in that case.
-                    if (beginPos == httpLength)
+                    // GetHttpLength gives 0 when the length is unknown, so only a known length
+                    // counts as complete.
+                    if (beginPos == httpLength && httpLength > 0)
                         return;
 
                     // OpenWrite leaves the position at 0, so seeking beginPos from Current lands

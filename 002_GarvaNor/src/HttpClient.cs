@@ -127,8 +127,9 @@ namespace GarvaNor
             try
             {
                 HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(url);
-                webRequest.Timeout = 2000;
-                webRequest.Method = MethodPost;
+                webRequest.Timeout = responseTimeout;
+                webRequest.ReadWriteTimeout = readWriteTimeout;
+                webRequest.Method = method;
 
                 // The server splits the body on this boundary, so it must match the delimiters
                 // written below exactly.
@@ -276,6 +277,9 @@ namespace GarvaNor
 
             var response = SendFile(url, MethodPost, headerKeyValues, contentEncoding, bytes, picPath,
                 responseTimeout, readWriteTimeout);
+            // The raw method gives null for any failure.
+            if (response == null)
+                return null;
             try
             {
                 return GetResponseString(response);

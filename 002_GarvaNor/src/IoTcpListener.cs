@@ -40,9 +40,9 @@ namespace GarvaNor
 
         private void DoAcceptTcpClient(IAsyncResult ar)
         {
+            var listener = ar.AsyncState as TcpListener;
             try
             {
-                var listener = ar.AsyncState as TcpListener;
                 TcpClient tcpClient = listener.EndAcceptTcpClient(ar);
                 // With no handler attached, the accepted connection is closed at once.
                 if (OnNewConnection == null)
@@ -53,8 +53,12 @@ namespace GarvaNor
                 {
                     OnNewConnection(this, new ConnectionEventArgs(IoTcp.InvokeTcpClient(tcpClient)));
                 }
-                // Accepting starts again only after the handler returns. An exception from the
-                // handler or from a stopped listener ends the accept loop without notice.
+            }
+            catch { }
+            // Accepting starts again whatever the handler did; only a stopped listener ends the
+            // loop.
+            try
+            {
                 listener.BeginAcceptTcpClient(new AsyncCallback(DoAcceptTcpClient), listener);
             }
             catch { }

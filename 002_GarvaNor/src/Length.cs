@@ -59,7 +59,7 @@ namespace GarvaNor {
                         eps /= 10;
                     }
                 }
-                return (Math.Round(Value, DecimalLength) + eps).ToString(format);
+                return Math.Round(Value + eps, DecimalLength).ToString(format);
             }
             set {
                 // The digit count comes from the text, e.g. "12.50" keeps 2 digits even though the

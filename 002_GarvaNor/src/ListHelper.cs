@@ -12,12 +12,14 @@ namespace GarvaNor
             StringBuilder sb = new StringBuilder();
             if (items != null)
             {
+                bool first = true;
                 foreach (T item in items)
                 {
-                    if (sb.Length > 0)
+                    if (!first)
                     {
                         sb.Append(sperarator);
                     }
+                    first = false;
                     string text = strFunc == null ? null : strFunc(item);
                     if (text == null)
                     {
@@ -31,12 +33,12 @@ namespace GarvaNor
 
         public static string ToString<T>(IEnumerable<T> items, string sperarator)
         {
-            return ToString(items, a => a.ToString(), sperarator);
+            return ToString(items, null, sperarator);
         }
 
         public static string ToString<T>(IEnumerable<T> items)
         {
-            return ToString(items, a => a.ToString(), ",");
+            return ToString(items, null, ",");
         }
     }
 }

@@ -544,9 +544,10 @@ namespace GarvaNor
             byte[] pAddress = enc.GetBytes(string.Format("{0} ", startAddress));
 
             // 如果内容超长.
-            if (pName.Length + 1 + pLength.Length > content.Length)
+            int rest = 1 + pLength.Length + 1 + pAddress.Length;
+            if (pName.Length + rest > content.Length)
             {
-                pName = pName.Take(content.Length - pLength.Length - 1).ToArray();
+                pName = pName.Take(content.Length - rest).ToArray();
             }
 
             pName.CopyTo(content, 0);
@@ -578,7 +579,7 @@ namespace GarvaNor
             string filename = Path.GetFileName(filepathname);
             try
             {
-                using (FileStream fs = File.Open(filepathname, FileMode.Open))
+                using (FileStream fs = File.OpenRead(filepathname))
                 {
                     return DoDownload(filename, fs, 0, progressDG, addLogDG);
                 }
@@ -681,7 +682,14 @@ namespace GarvaNor
                         {
                             this._conn.ReadTimeout = delay;
                             b = (byte)this._conn.ReadByte();
-                            break;
+                            if (b == 0x43)
+                            {
+                                break;
+                            }
+                            if (addLogDG != null)
+                            {
+                                addLogDG(string.Format("Receive unrecognised character({0}[{1}]), waiting for next...", (char)b, b));
+                            }
                         }
                         catch (TimeoutException)
                         {
@@ -716,13 +724,6 @@ namespace GarvaNor
                                 addLogDG(string.Format("Unexpected #0 result {0}", rs));
                             }
                             return EComResult.UnexpectedAnswer;
-                        }
-                    }
-                    else
-                    {
-                        if (addLogDG != null)
-                        {
-                            addLogDG(string.Format("Receive unrecognised character({0}[{1}]), waiting for next...", (char)b, b));
                         }
                     }
 

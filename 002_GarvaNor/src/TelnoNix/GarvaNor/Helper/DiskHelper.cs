@@ -18,9 +18,7 @@ namespace TelnoNix.GarvaNor.Helper
             DriveInfo[] drives = DriveInfo.GetDrives();
             foreach (DriveInfo drive in drives)
             {
-                // The comparison is case-sensitive against drive names, so a lowercase letter
-                // matches nothing and the result stays 0.
-                if (drive.Name == str_HardDiskName)
+                if (string.Equals(drive.Name, str_HardDiskName, System.StringComparison.OrdinalIgnoreCase))
                 {
                     totalSize = drive.TotalSize;
                 }
@@ -42,7 +40,7 @@ namespace TelnoNix.GarvaNor.Helper
             DriveInfo[] drives = DriveInfo.GetDrives();
             foreach (DriveInfo drive in drives)
             {
-                if (drive.Name == str_HardDiskName)
+                if (string.Equals(drive.Name, str_HardDiskName, System.StringComparison.OrdinalIgnoreCase))
                 {
                     // TotalFreeSpace ignores per-user quotas, so it can exceed what the current
                     // user may actually write.
