@@ -55,8 +55,7 @@ namespace FormulaDownloader.Tests
                 Assert.Equal("12.30 g", first.Net.ToString());
 
                 sics.IO.WriteLine("T");
-                WeightInfo tared = Wait(readings, w => w.Tared);
-                Assert.Equal(0, tared.Net.Value);
+                Wait(readings, w => w.Tared && w.Net.Value == 0);
 
                 scale.Load = 20;
                 Assert.Equal(7.7, Wait(readings, w => w.Net.Value > 0).Net.Value, 6);

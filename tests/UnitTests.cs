@@ -35,5 +35,21 @@ namespace FormulaDownloader.Tests
             }
             Assert.False(Weight.Parse("abc", "g").Valid);
         }
+
+        [Fact]
+        public void LengthConvertsRoundsAndCompares()
+        {
+            Length l = Length.Parse("1.25 cm");
+            Length mm = l.ToMilliMetre();
+            Assert.Equal("12.5 mm", mm.ToString());
+            Assert.Equal(1, mm.DecimalLength);
+            Assert.Equal("0.4921 inch", l.ToInch().ToString());
+            Assert.True(Length.Parse("1 inch") > Length.Parse("25 mm"));
+            Assert.True(Length.Parse("1", "M").ValueEquals(Length.Parse("1000 mm")));
+            Assert.Equal(10, Length.Parse("12.5 mm").Round(5).Value);
+
+            Assert.Equal("1.01", new Length { Value = 1.005, DecimalLength = 2, Unit = Length.EUnit.mm }.ValueString);
+            Assert.Equal("3", new Length { Value = 2.5, DecimalLength = 0, Unit = Length.EUnit.mm }.ValueString);
+        }
     }
 }
