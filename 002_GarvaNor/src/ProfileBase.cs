@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Xml.Serialization;
 
 namespace GarvaNor
@@ -59,7 +60,7 @@ namespace GarvaNor
         /// </summary>
         public void MemberWiseCopyFrom(ProfileBase src)
         {
-            foreach (var p in GetType().GetProperties())
+            foreach (var p in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (p.CanRead && p.CanWrite && p.GetSetMethod() != null && p.GetIndexParameters().Length == 0
                     && !Attribute.IsDefined(p, typeof(XmlIgnoreAttribute)))
