@@ -66,7 +66,7 @@ namespace FormulaDownloader.Tests
             File.WriteAllText(old, "old");
             log.ClearLogFiles();
             Assert.False(File.Exists(old));
-            Assert.True(File.Exists(today));
+            Assert.Contains("hello", File.ReadAllText(today));
             log.ClearBuffer();
             Assert.Equal("", log.LogInfo);
             Directory.Delete(dir, true);

@@ -12,6 +12,7 @@ namespace FormulaDownloader.Tests
     {
         public string Code { get; set; }
         public string Name { get; set; }
+        [ColumnDesc("Qty(g)")]
         public double Qty { get; set; }
     }
 
@@ -27,6 +28,7 @@ namespace FormulaDownloader.Tests
             };
             string path = Path.GetTempFileName();
             CsvExporter.Export(rows.FromList(), path, "UTF-8");
+            Assert.Equal("Code,Name,Qty(g),", File.ReadLines(path).First());
             var back = CsvExporter.ImportAsString(path).ToObjectList<CsvRow>();
             Assert.Equal(2, back.Count);
             Assert.Equal("0123", back[0].Code);
@@ -50,6 +52,7 @@ namespace FormulaDownloader.Tests
             Assert.Equal(data, aes.DecryptData(aes.EncryptData(data)));
             var ecb = AesECBHelper.Build("0123456789abcdef");
             Assert.Equal(data, ecb.DecryptData(ecb.EncryptData(data)));
+            Assert.Equal("377222E061A924C591CD9C27EA163ED4", ByteHelper.ToString(ecb.EncryptData(new byte[0])));
             var des = DesHelper.Build("12345678", "87654321");
             Assert.Equal(data, des.DecryptData(des.EncryptData(data)));
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", ByteHelper.ToString(MD5Helper.CalcMD5("abc")));

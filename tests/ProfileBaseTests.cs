@@ -4,6 +4,8 @@ using System.Xml.Serialization;
 using GarvaNor;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FormulaDownloader.Tests
 {
     public class Sample : ProfileBase
@@ -94,10 +96,17 @@ namespace FormulaDownloader.Tests
                 app.Settings = null;
                 app.LoadAll();
                 Assert.NotNull(app.Settings);
+                // The template's settings hold no value of their own, so a file that cannot be
+                // read shows that LoadAll reads this folder's file and keeps what it had.
+                File.WriteAllText(Path.Combine(dir, "settings.conf"), "not xml");
+                app.Settings = null;
+                app.LoadAll();
+                Assert.Null(app.Settings);
             }
             finally
             {
                 Directory.SetCurrentDirectory(old);
+                Directory.Delete(dir, true);
             }
         }
     }

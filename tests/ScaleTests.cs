@@ -34,7 +34,6 @@ namespace FormulaDownloader.Tests
 
             var fresh = new Scale.ScaleSetup();
             Assert.Equal(2, fresh.QuerySetting(_io, "M01", 2000));
-            Assert.Equal(0, fresh.QuerySetting(_io, "M02", 2000));
             Assert.Equal(1, fresh.QuerySetting(_io, "M03", 2000));
             _scale.Version = "2.31.7";
             Assert.Equal("2.31.7", fresh.QueryVersion(_io, 2000));

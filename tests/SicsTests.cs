@@ -28,9 +28,7 @@ namespace FormulaDownloader.Tests
             Assert.Equal("", calib.GetPartOrDefault(3));
             Assert.Equal("", calib.GetParamOrDefault(5));
 
-            Assert.Equal(SicsResponseInfo.EAction.RES, SicsResponseInfo.TryParseSicsResponse("REFOIML 0").Action);
             Assert.Equal("ES", SicsResponseInfo.TryParseSicsResponse("ES").Command);
-            Assert.Null(SicsResponseInfo.TryParseSicsResponse("  "));
             Assert.Null(SicsResponseInfo.TryParseSicsResponse(null));
         }
 

@@ -35,8 +35,11 @@ namespace FormulaDownloader.Tests
                     t.Context.Response.StatusCode = 405;
                     return;
                 }
-                string body = new StreamReader(req.InputStream).ReadToEnd();
-                byte[] reply = Encoding.UTF8.GetBytes(req.HttpMethod + ":" + body);
+                string text = req.HttpMethod + ":" + new StreamReader(req.InputStream).ReadToEnd();
+                string range = req.Headers["Range"];
+                if (range != null)
+                    text = text.Substring(int.Parse(range.Substring("bytes=".Length).TrimEnd('-')));
+                byte[] reply = Encoding.UTF8.GetBytes(text);
                 t.Context.Response.OutputStream.Write(reply, 0, reply.Length);
             };
             var listener = new HttpListener();
@@ -71,6 +74,9 @@ namespace FormulaDownloader.Tests
                 Assert.Null(HttpClient.SendFile("http://127.0.0.1:" + FreePort() + "/", null, "{}", file));
 
                 File.WriteAllText(file, "");
+                FileDownloader.DownloadFile(url + "file.bin", file);
+                Assert.Equal("GET:", File.ReadAllText(file));
+                File.WriteAllText(file, "GE");
                 FileDownloader.DownloadFile(url + "file.bin", file);
                 Assert.Equal("GET:", File.ReadAllText(file));
             }
