@@ -41,10 +41,17 @@ namespace FormulaDownloader.Tests
             var image = new Bitmap(16, 1);
             for (int x = 0; x < 16; x++)
                 image.SetPixel(x, 0, x < 8 ? Color.FromArgb(220, 220, 220) : Color.FromArgb(30, 30, 30));
+            image.SetPixel(1, 0, Color.FromArgb(100, 255, 255));
 
             Bitmap mono = ImageHelper.To1bppImage(image);
             Assert.Equal(System.Drawing.Imaging.PixelFormat.Format1bppIndexed, mono.PixelFormat);
             Assert.Equal(Color.White.ToArgb(), mono.GetPixel(0, 0).ToArgb());
+            Assert.Equal(Color.White.ToArgb(), mono.GetPixel(1, 0).ToArgb());
+
+            var gray = new Bitmap(1, 1);
+            gray.SetPixel(0, 0, Color.FromArgb(140, 140, 140));
+            ImageHelper.ToGray(gray);
+            Assert.InRange(gray.GetPixel(0, 0).R, 120, 160);
             Assert.Equal(Color.Black.ToArgb(), mono.GetPixel(15, 0).ToArgb());
 
             ImageHelper.ToBlackWhite(image);

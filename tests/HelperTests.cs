@@ -14,6 +14,7 @@ namespace FormulaDownloader.Tests
         public string Name { get; set; }
         [ColumnDesc("Qty(g)")]
         public double Qty { get; set; }
+        public int? Pieces { get; set; }
     }
 
     public class HelperTests
@@ -23,17 +24,19 @@ namespace FormulaDownloader.Tests
         {
             var rows = new List<CsvRow>
             {
-                new CsvRow { Code = "0123", Name = "5\" pipe, long", Qty = 1.5 },
-                new CsvRow { Code = "A1", Name = "plain", Qty = 2 },
+                new CsvRow { Code = "0123", Name = "5\" pipe, long", Qty = 1.5, Pieces = 4 },
+                new CsvRow { Code = "A1", Name = "plain", Qty = 2, Pieces = 0 },
             };
+            Assert.Equal(DBNull.Value, new[] { new CsvRow() }.FromList().Rows[0]["Pieces"]);
             string path = Path.GetTempFileName();
             CsvExporter.Export(rows.FromList(), path, "UTF-8");
-            Assert.Equal("Code,Name,Qty(g),", File.ReadLines(path).First());
+            Assert.Equal("Code,Name,Qty(g),Pieces,", File.ReadLines(path).First());
             var back = CsvExporter.ImportAsString(path).ToObjectList<CsvRow>();
             Assert.Equal(2, back.Count);
             Assert.Equal("0123", back[0].Code);
             Assert.Equal("5\" pipe, long", back[0].Name);
             Assert.Equal(1.5, back[0].Qty);
+            Assert.Equal(4, back[0].Pieces);
             Assert.Equal("plain", back[1].Name);
 
             CsvExporter.Export(rows.FromList(), path, "UTF-8", new Dictionary<string, string> { { "Code", "Code" }, { "Name", "Title" } });
@@ -68,7 +71,7 @@ namespace FormulaDownloader.Tests
             Assert.Equal("a;;c", ListHelper.ToString(new[] { "a", null, "c" }, ";"));
             Assert.Equal("1-2", ListHelper.ToString(new[] { 1, 2 }, i => i.ToString(), "-"));
 
-            Assert.Equal("Code=C;Name=;Qty=2", ObjectHelper.ToDesc(new CsvRow { Code = "C", Qty = 2 }));
+            Assert.Equal("Code=C;Name=;Qty=2;Pieces=", ObjectHelper.ToDesc(new CsvRow { Code = "C", Qty = 2 }));
 
             string json = JsonHelper.ToJson(new CsvRow { Code = "C", Qty = 2 });
             Assert.Equal("C", JsonHelper.FromJson<CsvRow>(json).Code);

@@ -37,8 +37,11 @@ namespace FormulaDownloader.Tests
                 }
                 string text = req.HttpMethod + ":" + new StreamReader(req.InputStream).ReadToEnd();
                 string range = req.Headers["Range"];
-                if (range != null)
+                if (range != null && !req.Url.AbsolutePath.EndsWith("whole.bin"))
+                {
                     text = text.Substring(int.Parse(range.Substring("bytes=".Length).TrimEnd('-')));
+                    t.Context.Response.StatusCode = 206;
+                }
                 byte[] reply = Encoding.UTF8.GetBytes(text);
                 t.Context.Response.OutputStream.Write(reply, 0, reply.Length);
             };
@@ -78,6 +81,9 @@ namespace FormulaDownloader.Tests
                 Assert.Equal("GET:", File.ReadAllText(file));
                 File.WriteAllText(file, "GE");
                 FileDownloader.DownloadFile(url + "file.bin", file);
+                Assert.Equal("GET:", File.ReadAllText(file));
+                File.WriteAllText(file, "GE");
+                FileDownloader.DownloadFile(url + "whole.bin", file);
                 Assert.Equal("GET:", File.ReadAllText(file));
             }
             finally

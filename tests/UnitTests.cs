@@ -48,6 +48,17 @@ namespace FormulaDownloader.Tests
             Assert.Equal(10, Length.Parse("12.5 mm").Round(5).Value);
 
             Assert.Equal("1.01", new Length { Value = 1.005, DecimalLength = 2, Unit = Length.EUnit.mm }.ValueString);
+
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("12.50 mm", Length.Parse("12.50 mm").ToString());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }

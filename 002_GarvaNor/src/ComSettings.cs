@@ -51,7 +51,7 @@ namespace GarvaNor
         }
         private StopBits _stopBits = StopBits.One;
         [XmlIgnore]
-        public static StopBits[] StopBitses => new[] { StopBits.One, StopBits.Two, StopBits.None, StopBits.OnePointFive };
+        public static StopBits[] StopBitses => new[] { StopBits.One, StopBits.Two, StopBits.OnePointFive };
         public StopBits StopBits
         {
             get { return _stopBits; }
@@ -121,16 +121,14 @@ namespace GarvaNor
                             com.DataBits = int.Parse(a);
                             break;
                         case 3:
-                            // Stop bits are matched as exact text. Anything other than "0", "2" or
-                            // "1.5" gives One.
+                            // Stop bits are matched as exact text. Anything other than "2" or "1.5"
+                            // gives One; a serial port takes no "0" (None).
                             switch (a)
                             {
                                 case "1":
+                                case "0":
                                 default:
                                     com.StopBits = StopBits.One;
-                                    break;
-                                case "0":
-                                    com.StopBits = StopBits.None;
                                     break;
                                 case "2":
                                     com.StopBits = StopBits.Two;

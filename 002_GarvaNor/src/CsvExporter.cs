@@ -89,6 +89,12 @@ namespace GarvaNor
                                 line.Append(string.Format("{0}{1}{2}{3}", Quotation, item, Quotation, Delimiter));
                             }
                         }
+                        else if (item.Contains(Delimiter))
+                        {
+                            // A number or date whose culture text holds a comma is quoted, so it
+                            // stays one field.
+                            line.Append(string.Format("{0}{1}{0}{2}", Quotation, item, Delimiter));
+                        }
                         else
                         {
                             line.Append(string.Format("{0}{1}", item, Delimiter));

@@ -94,9 +94,9 @@ namespace GarvaNor
                     IConvertible ic = value as IConvertible;
                     if (ic != null)
                     {
-                        // Nullable<> targets are not handled by ToType and throw
-                        // InvalidCastException. Conversion uses the current culture.
-                        prop.SetValue(item, ic.ToType(prop.PropertyType, null), null);
+                        // A Nullable<> target takes its underlying type, which ToType can
+                        // convert to. Conversion uses the current culture.
+                        prop.SetValue(item, ic.ToType(Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType, null), null);
                     }
                     else
                     {
@@ -221,9 +221,9 @@ namespace GarvaNor
                     actualColName = rename?.Value;
                 }
 
-                // The property type is used directly; a Nullable<> property type is rejected by
-                // DataColumn.
-                dt.Columns.Add(new DataColumn(actualColName, p.PropertyType));
+                // DataColumn rejects Nullable<> types, so such a column takes the underlying type
+                // and a null value is stored as DBNull.
+                dt.Columns.Add(new DataColumn(actualColName, Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType));
             }
             foreach (var item in list)
             {
@@ -231,8 +231,8 @@ namespace GarvaNor
                 for (int i = 0; i < filterPs.Count; i++)
                 {
                     var p = filterPs[i];
-                    // A null value from the getter is stored as null, not DBNull.
-                    row[i]=( p.GetValue(item,null));
+                    // A null value from the getter is stored as DBNull, which every column takes.
+                    row[i]=( p.GetValue(item,null) ?? DBNull.Value);
                 }
                 dt.Rows.Add(row);
             }

@@ -27,9 +27,9 @@ namespace GarvaNor
             else if (type == typeof(int))
                 return OleDbType.Integer;
             else if (type == typeof(uint))
-                return OleDbType.Integer;
+                return OleDbType.Double;
             else if (type == typeof(long))
-                return OleDbType.Integer;
+                return OleDbType.Double;
             else if (type == typeof(short))
                 return OleDbType.Integer;
             return OleDbType.VarChar;
@@ -58,7 +58,7 @@ namespace GarvaNor
             string directory = Path.GetDirectoryName(filePathName);
             string fileName = Path.GetFileName(filePathName);
 
-            string postfix = Path.GetExtension(filePathName);
+            string postfix = Path.GetExtension(filePathName).ToLower();
             string connStr = null;
             switch (postfix)
             {
@@ -74,7 +74,6 @@ namespace GarvaNor
                     connStr = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source='" + filePathName + "';Extended Properties='Excel 12.0;HDR=Yes;IMEX=0;'";
                     break;
                 default:
-                    // The extension is matched case-sensitively, so ".XLS" is rejected.
                     throw new Exception("Unknow file format");
             }
             return connStr;
@@ -173,12 +172,12 @@ namespace GarvaNor
                     }
                     if (IsNumber(dt.Columns[colIndex].DataType))
                     {
-                        // Numbers are written unquoted via ToString, which uses the current
-                        // culture, so a comma decimal separator would split the value.
+                        // Numbers are written unquoted in the invariant culture, so a decimal
+                        // comma cannot split the value.
                         if (dt.Rows[rowIndex][colIndex] is System.DBNull)
                             colValuesBuilder.Append("NULL");
                         else
-                            colValuesBuilder.Append(dt.Rows[rowIndex][colIndex].ToString());
+                            colValuesBuilder.Append(Convert.ToString(dt.Rows[rowIndex][colIndex], System.Globalization.CultureInfo.InvariantCulture));
                     }
                     else
                     {
@@ -206,7 +205,7 @@ namespace GarvaNor
             string directory = Path.GetDirectoryName(filePathName);
             string fileName = Path.GetFileName(filePathName);
 
-            string postfix = Path.GetExtension(filePathName);
+            string postfix = Path.GetExtension(filePathName).ToLower();
             string connStr = null;
             switch (postfix)
             {

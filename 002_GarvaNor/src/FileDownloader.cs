@@ -56,7 +56,12 @@ namespace GarvaNor
                 // bytes=4096-".
                 if (beginPos > 0) //如果起始点大于0，则设置下载的起始点。
                     httpRequest.AddRange(beginPos);
-                netStream = httpRequest.GetResponse().GetResponseStream(); //获取Internet的数据流
+                var response = (HttpWebResponse)httpRequest.GetResponse();
+                // A server that ignores the range sends the whole resource, which then replaces
+                // the partial file instead of being appended to it.
+                if (beginPos > 0 && response.StatusCode != HttpStatusCode.PartialContent)
+                    desFileStream.SetLength(0);
+                netStream = response.GetResponseStream(); //获取Internet的数据流
 
                 //开始从数据流读取 并 写进本地文件
                 var nReadSize = 0;

@@ -31,6 +31,11 @@ namespace GarvaNor
             {
                 return "." + delimiter;
             }
+            // On another drive or share no relative path exists, so the full path is returned.
+            if (string.Compare(Path.GetPathRoot(from), Path.GetPathRoot(to), true) != 0)
+            {
+                return to;
+            }
 
             Uri toUri = new Uri(to);
 

@@ -124,9 +124,10 @@ namespace GarvaNor
             byte[] boundarybytes = Encoding.ASCII.GetBytes("--" + boundary + "\r\n");
             byte[] endbytes = Encoding.ASCII.GetBytes("--" + boundary + "--\r\n");
             byte[] RN = Encoding.ASCII.GetBytes("\r\n");
+            HttpWebRequest webRequest = null;
             try
             {
-                HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(url);
+                webRequest = (HttpWebRequest)HttpWebRequest.Create(url);
                 webRequest.Timeout = responseTimeout;
                 webRequest.ReadWriteTimeout = readWriteTimeout;
                 webRequest.Method = method;
@@ -187,7 +188,8 @@ namespace GarvaNor
             catch (Exception)
             {
                 // Any exception, such as a missing file, a timeout or an error status, becomes a
-                // null response.
+                // null response. Aborting releases an open request stream and its connection.
+                webRequest?.Abort();
                 return null;
             }
         }

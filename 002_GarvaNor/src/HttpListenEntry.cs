@@ -26,9 +26,6 @@ namespace GarvaNor
 
         public void ProcessRequest(HttpListenerContext context)
         {
-            // A context already being handled is not started a second time.
-            if (Requests.Exists(r => r.Context == context))
-                return;
             var task = new HttpRequestTask
             {
                 Parent = this,
@@ -43,7 +40,15 @@ namespace GarvaNor
                         }
                         catch
                         {
-                            // ignored
+                            // A failed handler answers 500, unless it had already sent its headers.
+                            try
+                            {
+                                t.Context.Response.StatusCode = (int)HttpStatusCode.InternalServerError;
+                            }
+                            catch
+                            {
+                                //ignored
+                            }
                         }
                         finally
                         {
@@ -63,9 +68,14 @@ namespace GarvaNor
                 })
             };
             // The task is added before the thread starts, so the RemoveRequest at the end of the
-            // thread always finds it.
+            // thread always finds it. A context already being handled is not started a second
+            // time; the check and the add are one step under the lock.
             lock (_lock)
+            {
+                if (Requests.Exists(r => r.Context == context))
+                    return;
                 Requests.Add(task);
+            }
             task.WorkingThread.Start(task);
         }
 

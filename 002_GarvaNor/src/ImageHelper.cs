@@ -19,7 +19,10 @@ namespace GarvaNor
                 fs.Read(image, 0, filelength);
                 using (MemoryStream ms = new MemoryStream(image))
                 {
-                    sourceImage = new Bitmap(Image.FromStream(ms));
+                    using (Image decoded = Image.FromStream(ms))
+                    {
+                        sourceImage = new Bitmap(decoded);
+                    }
                 }
             }
             return sourceImage;
@@ -48,9 +51,10 @@ namespace GarvaNor
 					{ 0 , 0 , 0 , 0, 1}});
                 ImageAttributes imgAttr = new ImageAttributes();
                 imgAttr.SetColorMatrix(clrMt);
-                imgAttr.SetThreshold(threshold);
+                // No threshold here: it would turn each gray into black or white.
                 Rectangle rect = new Rectangle(0, 0, sourceImage.Width, sourceImage.Height);
                 g.DrawImage(sourceImage, rect, 0, 0, sourceImage.Width, sourceImage.Height, GraphicsUnit.Pixel, imgAttr);
+                imgAttr.Dispose();
             }
         }
 
@@ -80,6 +84,7 @@ namespace GarvaNor
                 imgAttr.SetThreshold(threshold);
                 Rectangle rect = new Rectangle(0, 0, sourceImage.Width, sourceImage.Height);
                 g.DrawImage(sourceImage, rect, 0, 0, sourceImage.Width, sourceImage.Height, GraphicsUnit.Pixel, imgAttr);
+                imgAttr.Dispose();
             }
         }
 
@@ -103,7 +108,8 @@ namespace GarvaNor
             g.Dispose();
 
             //取得門檻值
-            int thresold = Color.FromArgb(128, 128, 128).ToArgb();
+            // Pixels are compared by brightness; a transparent pixel counts as white.
+            float thresold = Color.FromArgb(128, 128, 128).GetBrightness();
             int rowTailWidth = sourceBmp.Width % 8 == 0 ? sourceBmp.Width / 8 : sourceBmp.Width / 8 + 1;
             rowTailWidth = rowTailWidth % 4 == 0 ? rowTailWidth : (rowTailWidth / 4 + 1) * 4;
             int arraySize = sourceBmp.Height * rowTailWidth;
@@ -116,7 +122,8 @@ namespace GarvaNor
                 int pix = 0;
                 for (int j = 0; j < sourceBmp.Width; j++)
                 {
-                    if (sourceBmp.GetPixel(j, i).ToArgb() > thresold) pix = pix * 2 + 1;
+                    Color color = sourceBmp.GetPixel(j, i);
+                    if (color.A < 128 || color.GetBrightness() > thresold) pix = pix * 2 + 1;
                     else pix = pix * 2;
                     m = m + 1;
                     if (m == 8)
@@ -135,6 +142,7 @@ namespace GarvaNor
                     data[arraySize++] = (byte)pix;
                 }
             }
+            sourceBmp.Dispose();
             //轉換完成，回傳1Bit資料
             Bitmap retVal = new System.Drawing.Bitmap(sourceImage.Width, sourceImage.Height, System.Drawing.Imaging.PixelFormat.Format1bppIndexed);
             System.Drawing.Imaging.BitmapData bmpData =

@@ -349,11 +349,12 @@ namespace GarvaNor
                 return false;
             }
 
+            // Set before the thread starts, so a second call right after this one already sees it.
+            AsyncConnecting = true;
             var thread = new System.Threading.Thread(delegate ()
             {
                 try
                 {
-                    AsyncConnecting = true;
                     do
                     {
                         if (!Connected)
@@ -499,11 +500,11 @@ namespace GarvaNor
             if (AsyncReceiving)
             { return; }
 
+            // The flag is set before the thread runs, so a second start or a stop made right after
+            // this call already sees it.
+            AsyncReceiving = true;
             AsyncReceivingThread = new System.Threading.Thread(delegate ()
             {
-                // The flag is set inside the thread, so a second call made right after the first
-                // but before the thread runs can start another thread.
-                AsyncReceiving = true;
                 try
                 {
                     string line = null;

@@ -310,6 +310,7 @@ namespace GarvaNor
             {
                 return null;
             }
+            lock (_IOLockObject)
             {
                 var existingLen = this._state.RecvLength;
                 if (existingLen > 0)

@@ -43,7 +43,10 @@ namespace GarvaNor
                 list.Add(d);
             }
 
-            ResourceDictionary dict = list.FirstOrDefault(d => string.Compare(d.Source.OriginalString, langFile, true) == 0);
+            // Inline dictionaries have no Source; a file that is not loaded is left alone.
+            ResourceDictionary dict = list.FirstOrDefault(d => d.Source != null && string.Compare(d.Source.OriginalString, langFile, true) == 0);
+            if (dict == null)
+                return;
             System.Windows.Application.Current.Resources.MergedDictionaries.Remove(dict);
             System.Windows.Application.Current.Resources.MergedDictionaries.Add(dict);
         }

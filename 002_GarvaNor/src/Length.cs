@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace GarvaNor {
     public class Length
@@ -59,13 +60,13 @@ namespace GarvaNor {
                         eps /= 10;
                     }
                 }
-                return Math.Round(Value + eps, DecimalLength).ToString(format);
+                return Math.Round(Value + eps, DecimalLength).ToString(format, CultureInfo.InvariantCulture);
             }
             set {
                 // The digit count comes from the text, e.g. "12.50" keeps 2 digits even though the
-                // parsed double is 12.5. Parsing uses the current culture.
+                // parsed double is 12.5. The text always has a decimal point, as the getter writes.
                 DecimalLength = CalcDecimalLength(value);
-                Value = double.Parse(value);
+                Value = double.Parse(value, CultureInfo.InvariantCulture);
             }
         }
         public string UnitString {
@@ -215,8 +216,8 @@ namespace GarvaNor {
                 case EUnit.inch:
                     return ToInch();
             }
-            // An unknow target unit returns null, and callers dereference the result.
-            return null;
+            // An unknow target unit is taken as mm, as the comparisons do.
+            return ToMilliMetre();
         }
         public Length Round(double res) {
             Length ret = new Length(this);
@@ -370,7 +371,7 @@ namespace GarvaNor {
             return false;
         }
 
-        public static bool Compare(Weight var1, Weight var2) {
+        public static bool Compare(Length var1, Length var2) {
             if (object.ReferenceEquals(var1, var2)) {
                 return true;
             }

@@ -211,7 +211,12 @@ namespace GarvaNor
         /// </summary>
         public void ClearBuffer()
         {
-            LogInfo = "";
+            // Under the same lock as AddLog, so a log written meanwhile cannot bring the old text
+            // back.
+            lock (_logLock)
+            {
+                LogInfo = "";
+            }
         }
     }
 }

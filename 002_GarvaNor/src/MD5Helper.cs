@@ -11,8 +11,10 @@ namespace GarvaNor
     {
         public static byte[] CalcMD5(byte[] bts)
         {
-            MD5CryptoServiceProvider provider = new MD5CryptoServiceProvider();
-            return provider.ComputeHash(bts);
+            using (MD5CryptoServiceProvider provider = new MD5CryptoServiceProvider())
+            {
+                return provider.ComputeHash(bts);
+            }
         }
 
         public static byte[] CalcMD5(string str, Encoding encoding)
@@ -27,8 +29,10 @@ namespace GarvaNor
 
         public static byte[] CalcMD5(Stream stream)
         {
-            MD5CryptoServiceProvider provider = new MD5CryptoServiceProvider();
-            return provider.ComputeHash(stream);
+            using (MD5CryptoServiceProvider provider = new MD5CryptoServiceProvider())
+            {
+                return provider.ComputeHash(stream);
+            }
         }
 
         #region --- File ---

@@ -20,14 +20,14 @@ namespace GarvaNor
         }
         /// <summary>
         /// Returns TrueVisibility only if every value is true, and also when there are no values. A
-        /// value that is not a bool, such as UnsetValue, throws an InvalidCastException.
+        /// value that is not a bool, such as UnsetValue or null, counts as false.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             bool result = true;
             foreach (object value in values)
             {
-                result &= (bool)value;
+                result &= value is bool && (bool)value;
             }
             return result ? TrueVisibility : FalseVisibility;
         }

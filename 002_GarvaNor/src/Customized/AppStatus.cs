@@ -38,8 +38,8 @@ namespace Customized {
             Log.ClearLogFiles();
         }
         public void SaveAll() {
-            // Save errors are swallowed, so a failed save is silent.
-            try { Settings?.Save(); } catch { }
+            // A failed save is logged.
+            try { Settings?.Save(); } catch (Exception ex) { Log.E("SaveAll", ex.ToString()); }
         }
 
         public LogHelper Log { get; set; } = new LogHelper();

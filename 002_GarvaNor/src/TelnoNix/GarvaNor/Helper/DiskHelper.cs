@@ -72,9 +72,9 @@ namespace TelnoNix.GarvaNor.Helper
         {
             double use = GetHardDiskUseSpace(str_HardDiskName);
             double total = GetHardDiskSpace(str_HardDiskName);
-            // Truncates toward zero, e.g. 499 used of 1000 gives 49. With an unmatched drive this
-            // is 0/0, which is NaN, and the int cast of NaN is not a meaningful percentage.
-            return (int)((use / total) * 100);
+            // Truncates toward zero, e.g. 499 used of 1000 gives 49. An unmatched drive has no
+            // total and gives 0.
+            return total > 0 ? (int)((use / total) * 100) : 0;
         }
 
     }
