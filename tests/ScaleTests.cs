@@ -85,6 +85,21 @@ namespace FormulaDownloader.Tests
         }
 
         [Fact]
+        public void DeviceLineKeepsADecimalPointInAnyCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("\"\" \"\" 1.5 0", new FormulaInfo { Volume = 1.5 }.ToCmdContent);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void WeightUnitIsKeptAndPersisted()
         {
             var formula = new FormulaInfo();

@@ -47,21 +47,29 @@ namespace FormulaDownloader
         public static string FormsFilePathName { get { return "Formulas.xml"; } }
 
         /// <summary>
-        /// Any exception from one loader drops the rest silently, so a failure in
-        /// FormulaLibrary.Load leaves FormMgr, ScaleSet and IngreLib at their constructed defaults.
+        /// Each part loads on its own: a part whose file cannot be read is logged and keeps its
+        /// constructed defaults, and the other parts still load.
         /// </summary>
         public void LoadAll()
         {
+            // Settings loads first because Init reads DisplayLanguage from it.
+            TryLoad(() => Settings = UserSettings.Load());
+            TryLoad(() => FormLib = FormulaLibrary.Load());
+            TryLoad(() => FormMgr = FormulaManager.Load());
+            TryLoad(() => ScaleSet = ScaleSetup.Load());
+            TryLoad(() => IngreLib = IngredientLibrary.Load());
+        }
+
+        private void TryLoad(Action load)
+        {
             try
             {
-                // Settings loads first because Init reads DisplayLanguage from it.
-                Settings = UserSettings.Load();
-                FormLib = FormulaLibrary.Load();
-                FormMgr = FormulaManager.Load();
-                ScaleSet = ScaleSetup.Load();
-                IngreLib = IngredientLibrary.Load();
+                load();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Log.E("LoadAll", ex.ToString());
+            }
         }
 
         /// <summary>
@@ -113,7 +121,10 @@ namespace FormulaDownloader
             {
                 ScaleSet?.Save();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Log.E("SaveAll", ex.ToString());
+            }
         }
 
         public string CurrentVersion { get { return Assembly.GetExecutingAssembly().GetName().Version.ToString(); } }

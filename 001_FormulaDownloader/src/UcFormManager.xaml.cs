@@ -241,6 +241,10 @@ namespace FormulaDownloader
             parent.IsEnabled = false;
             // The log is emptied so it holds only this operation's output.
             AppStat.Log.ClearBuffer();
+            // As in the read path, a communication window still open from an earlier run is
+            // closed first.
+            if (this.CommWindow?.IsVisible == true)
+                this.CommWindow.Close();
             this.CommWindow = new CommWindow();
             this.CommWindow.Owner = parent;
             this.CommWindow.Show();
@@ -347,21 +351,21 @@ namespace FormulaDownloader
                 dlg.Filter = LangHelper.GetString("txtXlsFilter") + "|" + LangHelper.GetString("txtCsvFilter");
                 if (dlg.ShowDialog() == true)
                 {
-                    // Any existing file at the chosen path is removed before the export writes it.
-                    File.Delete(dlg.FileName);
-
                     List<FormulaExport> exports = FormulaExport.ToExports(FormMgr.Formulas);
                     var table = DataTableExtension.FromList(exports);
                     var ext = System.IO.Path.GetExtension(dlg.FileName);
-                    // The format is picked by extension. The comparison is case-sensitive, so an
-                    // upper-case extension falls to the default branch.
-                    switch (ext)
+                    // The format is picked by extension, in any case. An unknown one leaves an
+                    // existing file as it is.
+                    switch (ext.ToLower())
                     {
                         case ".csv":
                             CsvExporter.Export(table, dlg.FileName, "UTF-8");
                             break;
                         case ".xls":
                         case ".xlsx":
+                            // Any existing workbook at the chosen path is removed before the
+                            // export writes it.
+                            File.Delete(dlg.FileName);
                             // The sheet name must match the one BtnImport_Click reads back.
                             ExcelExporter.Export(table, dlg.FileName, "WorkingFormulas");
                             break;
@@ -390,7 +394,7 @@ namespace FormulaDownloader
                 if (dlg.ShowDialog() == true)
                 {
                     var ext = System.IO.Path.GetExtension(dlg.FileName);
-                    switch (ext)
+                    switch (ext.ToLower())
                     {
                         case ".csv":
                             table = CsvExporter.ImportAsString(dlg.FileName);

@@ -136,6 +136,9 @@ namespace FormulaDownloader
                     }
                     catch (Exception ex)
                     {
+                        // An ingredient added but not saved is taken out again, so a retry adds
+                        // it once and a cancel leaves the library as it was.
+                        IngreLib.Remove(ingredient);
                         MsgWindow.ShowError(Window.GetWindow(this), ex.Message);
                         continue;
                     }
@@ -230,19 +233,20 @@ namespace FormulaDownloader
                 dlg.Filter = LangHelper.GetString("txtXlsFilter") + "|" + LangHelper.GetString("txtCsvFilter");
                 if (dlg.ShowDialog() == true)
                 {
-                    // A file the user chose to overwrite is removed first so the exporter starts
-                    // from nothing. File.Delete does not throw when the file is absent.
-                    File.Delete(dlg.FileName);
                     DataTable dt = IngredientExport.ToExports(IngreLib.Ingredient).FromList();
-                    // The extension match is case-sensitive. Any other extension, ".CSV" included,
-                    // ends up in the unknown-format error.
-                    switch (Path.GetExtension(dlg.FileName))
+                    // The extension is matched in any case. Any other extension ends up in the
+                    // unknown-format error and leaves an existing file as it is.
+                    switch (Path.GetExtension(dlg.FileName).ToLower())
                     {
                         case ".csv":
                             CsvExporter.Export(dt, dlg.FileName, "UTF-8");
                             break;
                         case ".xls":
                         case ".xlsx":
+                            // A workbook the user chose to overwrite is removed first so the
+                            // exporter starts from nothing. File.Delete does not throw when the
+                            // file is absent.
+                            File.Delete(dlg.FileName);
                             // This sheet name matches the one Import reads, so an exported
                             // workbook can be imported again.
                             ExcelExporter.Export(dt, dlg.FileName, "IngredientLib");
@@ -268,7 +272,7 @@ namespace FormulaDownloader
                 DataTable dt = null;
                 if (dlg.ShowDialog() == true)
                 {
-                    switch (Path.GetExtension(dlg.FileName))
+                    switch (Path.GetExtension(dlg.FileName).ToLower())
                     {
                         case ".csv":
                             dt = CsvExporter.ImportAsString(dlg.FileName);

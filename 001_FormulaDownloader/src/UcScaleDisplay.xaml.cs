@@ -162,6 +162,8 @@ namespace FormulaDownloader
 					if (io == null) return;
 
 					ScaleDsp.Sics.WeightCommand = GarvaNor.SicsCommon.EGetWeightCommand.SEND_ONLY_STABLE;
+					// Removed first, so repeated power-ons keep a single handler.
+					ScaleDsp.Sics.OnWeightEvent -= Sics_OnWeightEvent;
 					ScaleDsp.Sics.OnWeightEvent += Sics_OnWeightEvent;
 
 					ScaleDsp.Sics.InvokeSicsIO(io);

@@ -32,14 +32,20 @@ namespace FormulaDownloader
 
         private void Grid_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            // Aborting the timer thread keeps it from opening a second main window after the
-            // click.
+            // Aborting the timer thread stops it from posting; a callback it already posted is
+            // ignored by GotoMainWindow.
             this._startupThread?.Abort();
             GotoMainWindow();
         }
 
+        private bool _mainWindowShown;
+
         private void GotoMainWindow()
         {
+            // Both the click and the timer lead here, on the UI thread; the main window opens once.
+            if (_mainWindowShown)
+                return;
+            _mainWindowShown = true;
             MainWindow mainWin = new MainWindow();
             mainWin.Show();
             this.Close();

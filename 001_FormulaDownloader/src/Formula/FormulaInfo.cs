@@ -336,8 +336,8 @@ namespace FormulaDownloader.Formula
             get
             {
                 // Device line: quoted code and name, volume, then the unit as an integer (g=0,
-                // oz=1). Volume uses the current culture, so it may carry a decimal comma.
-                return $"\"{Code}\" \"{Name}\" {Volume} {(int)WeightUnit}";
+                // oz=1). Volume always has a decimal point, as the device reads it.
+                return FormattableString.Invariant($"\"{Code}\" \"{Name}\" {Volume} {(int)WeightUnit}");
             }
         }
 

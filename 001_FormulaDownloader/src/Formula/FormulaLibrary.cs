@@ -111,8 +111,7 @@ namespace FormulaDownloader.Formula
         /// </summary>
         public void BuildLongFormulas()
         {
-            // The join compares codes with plain equality, while lookups elsewhere use
-            // IsTheSameCode.
+            // Codes are matched ignoring case, as IsTheSameCode matches them.
             List<LongFormula> items = Formulas.GroupJoin(
                 Activities,
                 f => f.Code,
@@ -121,7 +120,8 @@ namespace FormulaDownloader.Formula
                 {
                     Formula = f,
                     Activity = a2.FirstOrDefault()
-                }).ToList();
+                },
+                StringComparer.CurrentCultureIgnoreCase).ToList();
 
             LongFormulas = items;
             // Rebuilding always reapplies the last keyword so the filtered view stays in step with

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows;
@@ -599,7 +600,7 @@ namespace FormulaDownloader.Formula
                         {
                             Code = formRsp.GetParamOrDefault(2),
                             Name = formRsp.GetParamOrDefault(3),
-                            Volume = double.Parse(formRsp.GetParamOrDefault(4)),
+                            Volume = double.Parse(formRsp.GetParamOrDefault(4), CultureInfo.InvariantCulture),
                             WeightUnit = (FormulaInfo.Unit)int.Parse(formRsp.GetParamOrDefault(5))
                         };
 
@@ -620,8 +621,8 @@ namespace FormulaDownloader.Formula
                             {
                                 Code = ingtRsp.GetParamOrDefault(2),
                                 Name = ingtRsp.GetParamOrDefault(3),
-                                Weight = decimal.Parse(ingtRsp.GetParamOrDefault(4)),
-                                Tolerance = decimal.Parse(ingtRsp.GetParamOrDefault(5))
+                                Weight = decimal.Parse(ingtRsp.GetParamOrDefault(4), CultureInfo.InvariantCulture),
+                                Tolerance = decimal.Parse(ingtRsp.GetParamOrDefault(5), CultureInfo.InvariantCulture)
                             };
 
                             form.Ingredients.Add(ingt);

@@ -261,9 +261,9 @@ namespace FormulaDownloader.Formula
         {
             get
             {
-                // Weight and tolerance are written with their stored precision, using
-                // current-culture formatting.
-                return $"\"{Code}\" \"{Name}\" {Weight} {Tolerance}";
+                // Weight and tolerance are written with their stored precision and a decimal
+                // point, as the device reads them.
+                return FormattableString.Invariant($"\"{Code}\" \"{Name}\" {Weight} {Tolerance}");
             }
         }
 

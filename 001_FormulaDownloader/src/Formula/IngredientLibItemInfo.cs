@@ -81,6 +81,7 @@ namespace FormulaDownloader.Formula
                 SetValue(ref _code, 
                     LimitToLength(value, 10, Settings.Encoding),
                     nameof(Code),
+                    nameof(ShortDesc),
                     nameof(LongDesc));
             }
         }
@@ -99,6 +100,7 @@ namespace FormulaDownloader.Formula
                 SetValue(ref _name, 
                     LimitToLength(value, 40, Settings.Encoding),
                     nameof(Name),
+                    nameof(ShortDesc),
                     nameof(LongDesc));
             }
         }

@@ -182,12 +182,10 @@ namespace FormulaDownloader.Formula
         /// </summary>
         public void BuildLongIngredient()
         {
-            // This join matches codes exactly, while IncreaseActivity matches them
-            // case-insensitively, so an activity stored with different casing is counted but not
-            // joined here.
-            var coll = from i in Ingredient
-                       join a in Activities on i.Code equals a.IngredientCode into aa
-                       select new LongIngredient { Ingredient = i, Activity = aa.FirstOrDefault() };
+            // Codes are matched ignoring case, as IncreaseActivity matches them.
+            var coll = Ingredient.GroupJoin(Activities, i => i.Code, a => a.IngredientCode,
+                       (i, aa) => new LongIngredient { Ingredient = i, Activity = aa.FirstOrDefault() },
+                       StringComparer.CurrentCultureIgnoreCase);
 
             LongIngredients = coll.ToList();
 

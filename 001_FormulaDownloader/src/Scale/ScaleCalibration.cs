@@ -28,7 +28,7 @@ namespace FormulaDownloader.Scale {
 
             string smartReply = conn.WriteReadMeaningfulLine(wireWeighString, new[] { wireWeighString, "ES" }, timeout);
             var smartInfo = SicsResponseInfo.TryParseSicsResponse(smartReply);
-            if(smartInfo.Action == SicsResponseInfo.EAction.RES) {
+            if(smartInfo?.Action == SicsResponseInfo.EAction.RES) {
                 int state;
                 if(int.TryParse(smartInfo.GetParamOrDefault(0), out state)) {
                     // Any non-zero first parameter counts as legally approved.
@@ -48,7 +48,7 @@ namespace FormulaDownloader.Scale {
             var smartInfo = SicsResponseInfo.TryParseSicsResponse(smartReply);
             // The scale must acknowledge with the begin mark in the third part before
             // WaitCalibResult is called.
-            if(smartInfo.GetPartOrDefault(2) != smartInfo.MarkBegin) {
+            if(smartInfo == null || smartInfo.GetPartOrDefault(2) != smartInfo.MarkBegin) {
                 throw new Exception(smartReply);
             }
         }
