@@ -31,7 +31,7 @@ namespace GarvaNor
         {
             using (var fs = new System.IO.FileStream(filePathName, FileMode.Create, FileAccess.Write))
             {
-                Export(dt, fs, System.Text.UnicodeEncoding.GetEncoding(encoding), true, colMap);
+                Export(dt, fs, Encoding.GetEncoding(encoding), true, colMap);
             }
         }
        
@@ -186,17 +186,17 @@ namespace GarvaNor
 
         private static string TryReadLine(StreamReader sin)
         {
-            bool IsInQuote = false;
+            bool isInQuote = false;
             StringBuilder sb = new StringBuilder();
             while (!sin.EndOfStream)
             {
                 char c = (char)sin.Read();
                 if (c == '\"')
                 {
-                    IsInQuote = !IsInQuote;
+                    isInQuote = !isInQuote;
                 }
 
-                if (IsInQuote)
+                if (isInQuote)
                 {
                     sb.Append(c);
                 }
@@ -258,7 +258,7 @@ namespace GarvaNor
         public static int TryFindKeywordLength(string input, int offset)
         {
             int len = 0;
-            bool IsInQuote = false;
+            bool isInQuote = false;
 
             if(offset >= input.Length)
             {
@@ -270,9 +270,9 @@ namespace GarvaNor
                 char ch = input[offset + len];
                 if (ch == '\"')
                 {
-                    IsInQuote = !IsInQuote;
+                    isInQuote = !isInQuote;
                 }
-                else if (ch == ',' && !IsInQuote)
+                else if (ch == ',' && !isInQuote)
                 {
                     break;
                 }

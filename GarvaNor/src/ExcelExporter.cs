@@ -55,9 +55,6 @@ namespace GarvaNor
 
         public static string BuildConnectionString(string filePathName)
         {
-            string directory = Path.GetDirectoryName(filePathName);
-            string fileName = Path.GetFileName(filePathName);
-
             string postfix = Path.GetExtension(filePathName).ToLower();
             string connStr = null;
             switch (postfix)
@@ -202,9 +199,6 @@ namespace GarvaNor
 
         public static DataTable Import(string filePathName, string sheetName)
         {
-            string directory = Path.GetDirectoryName(filePathName);
-            string fileName = Path.GetFileName(filePathName);
-
             string postfix = Path.GetExtension(filePathName).ToLower();
             string connStr = null;
             switch (postfix)
@@ -226,10 +220,10 @@ namespace GarvaNor
             {
                 // Excel worksheets are addressed as "name$"; Fill opens and closes the connection
                 // itself.
-                string sql_F = "SELECT * FROM [" + sheetName + "$]";
+                string sql = "SELECT * FROM [" + sheetName + "$]";
 
                 DataTable tbl = new DataTable();
-                OleDbDataAdapter adapter = new OleDbDataAdapter(sql_F, conn);
+                OleDbDataAdapter adapter = new OleDbDataAdapter(sql, conn);
                 adapter.Fill(tbl);
                 return tbl;
             }

@@ -108,12 +108,12 @@ namespace GarvaNor
                 var httpRequest = (HttpWebRequest)WebRequest.CreateDefault(new Uri(url));
                 httpRequest.Method = WebRequestMethods.Http.Head;
                 httpRequest.Timeout = 5000;
-                var objResponseq = (HttpWebResponse)httpRequest.GetResponse();
+                var response = (HttpWebResponse)httpRequest.GetResponse();
                 // ContentLength is -1 when the server sends no length, which never equals a local
                 // file length.
-                if (objResponseq.StatusCode == HttpStatusCode.OK)
-                    length = objResponseq.ContentLength;
-                objResponseq.Close();
+                if (response.StatusCode == HttpStatusCode.OK)
+                    length = response.ContentLength;
+                response.Close();
                 return length;
             }
             catch

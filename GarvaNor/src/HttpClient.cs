@@ -123,7 +123,7 @@ namespace GarvaNor
             // The opening delimiter is "--" + boundary; the closing one also ends with "--".
             byte[] boundarybytes = Encoding.ASCII.GetBytes("--" + boundary + "\r\n");
             byte[] endbytes = Encoding.ASCII.GetBytes("--" + boundary + "--\r\n");
-            byte[] RN = Encoding.ASCII.GetBytes("\r\n");
+            byte[] crlf = Encoding.ASCII.GetBytes("\r\n");
             HttpWebRequest webRequest = null;
             try
             {
@@ -148,9 +148,9 @@ namespace GarvaNor
                 // gives a 34-byte opening and a 36-byte closing line; with a 100-byte body and a
                 // 1000-byte file that is 100 + 1000 + 6 + 34 + 36 = 1176.
                 if (body != null && body.Length > 0)
-                    webRequest.ContentLength = body.Length + fi.Length + RN.Length * 3 + boundarybytes.Length + endbytes.Length;
+                    webRequest.ContentLength = body.Length + fi.Length + crlf.Length * 3 + boundarybytes.Length + endbytes.Length;
                 else
-                    webRequest.ContentLength = fi.Length + RN.Length * 3 + boundarybytes.Length + endbytes.Length;
+                    webRequest.ContentLength = fi.Length + crlf.Length * 3 + boundarybytes.Length + endbytes.Length;
                 // A 3xx response is returned to the caller as it is, not followed.
                 webRequest.AllowAutoRedirect = false;
                 webRequest.KeepAlive = true;
@@ -164,8 +164,8 @@ namespace GarvaNor
                 reqStream.Write(boundarybytes, 0, boundarybytes.Length);
                 if (body != null)
                     reqStream.Write(body, 0, body.Length);
-                reqStream.Write(RN, 0, RN.Length);
-                reqStream.Write(RN, 0, RN.Length);
+                reqStream.Write(crlf, 0, crlf.Length);
+                reqStream.Write(crlf, 0, crlf.Length);
 
                 //读入文件，并上传
                 using (var fileStream = File.OpenRead(picPath))
@@ -178,7 +178,7 @@ namespace GarvaNor
                         reqStream.Write(fileBytes, 0, fileReadLength);
                 }
                 // This CRLF belongs to the closing delimiter and is counted in ContentLength.
-                reqStream.Write(RN, 0, RN.Length);
+                reqStream.Write(crlf, 0, crlf.Length);
                 reqStream.Write(endbytes, 0, endbytes.Length);
                 // The request stream must be closed before GetResponse, which completes sending
                 // the body.

@@ -13,10 +13,9 @@ namespace GarvaNor
             Bitmap sourceImage = null;
             using (Stream fs = File.OpenRead(path))
             {
-                int filelength = 0;
-                filelength = (int)fs.Length;
-                Byte[] image = new Byte[filelength];
-                fs.Read(image, 0, filelength);
+                int fileLength = (int)fs.Length;
+                Byte[] image = new Byte[fileLength];
+                fs.Read(image, 0, fileLength);
                 using (MemoryStream ms = new MemoryStream(image))
                 {
                     using (Image decoded = Image.FromStream(ms))
@@ -109,7 +108,7 @@ namespace GarvaNor
 
             //取得門檻值
             // Pixels are compared by brightness; a transparent pixel counts as white.
-            float thresold = Color.FromArgb(128, 128, 128).GetBrightness();
+            float threshold = Color.FromArgb(128, 128, 128).GetBrightness();
             int rowTailWidth = sourceBmp.Width % 8 == 0 ? sourceBmp.Width / 8 : sourceBmp.Width / 8 + 1;
             rowTailWidth = rowTailWidth % 4 == 0 ? rowTailWidth : (rowTailWidth / 4 + 1) * 4;
             int arraySize = sourceBmp.Height * rowTailWidth;
@@ -123,7 +122,7 @@ namespace GarvaNor
                 for (int j = 0; j < sourceBmp.Width; j++)
                 {
                     Color color = sourceBmp.GetPixel(j, i);
-                    if (color.A < 128 || color.GetBrightness() > thresold) pix = pix * 2 + 1;
+                    if (color.A < 128 || color.GetBrightness() > threshold) pix = pix * 2 + 1;
                     else pix = pix * 2;
                     m = m + 1;
                     if (m == 8)

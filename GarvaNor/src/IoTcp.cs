@@ -383,7 +383,7 @@ namespace GarvaNor
             {
                 // The newline is searched for as encoded bytes, which assumes the encoding turns
                 // text into bytes the same way each time.
-                var dnNewLine = Encoding.GetBytes(NewLine);
+                var newLineBytes = Encoding.GetBytes(NewLine);
                 var start = DateTime.Now;
                 string line = null;
 
@@ -393,12 +393,12 @@ namespace GarvaNor
                     {
                         lock (_IOLockObject)
                         {
-                            var iNewLine = _state.TryFind(0, dnNewLine);
+                            var iNewLine = _state.TryFind(0, newLineBytes);
                             if (iNewLine >= 0)
                             {
                                 // Removes the line together with its terminator; the returned text
                                 // leaves the terminator out.
-                                byte[] nb = _state.Pop(0, iNewLine + dnNewLine.Length);
+                                byte[] nb = _state.Pop(0, iNewLine + newLineBytes.Length);
                                 line = Encoding.GetString(nb, 0, iNewLine);
                                 break;
                             }

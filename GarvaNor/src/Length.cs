@@ -154,7 +154,7 @@ namespace GarvaNor {
             }
             else
                 return ToMilliMetre().ToDecimetre();
-            return new Length() { Unit = EUnit.dm, Value = Value * multiple, DecimalLength = DecimalLength + increaseDecimalLength }; ;
+            return new Length() { Unit = EUnit.dm, Value = Value * multiple, DecimalLength = DecimalLength + increaseDecimalLength };
         }
         public Length ToMetre() {
             if (Unit == EUnit.m)
@@ -168,7 +168,7 @@ namespace GarvaNor {
             }
             else
                 return ToMilliMetre().ToMetre();
-            return new Length() { Unit = EUnit.m, Value = Value * multiple, DecimalLength = DecimalLength + increaseDecimalLength }; ;
+            return new Length() { Unit = EUnit.m, Value = Value * multiple, DecimalLength = DecimalLength + increaseDecimalLength };
         }
         public Length ToFeet() {
             if (Unit == EUnit.ft)
@@ -184,7 +184,7 @@ namespace GarvaNor {
             }
             else
                 return ToMilliMetre().ToFeet();
-            return new Length() { Unit = EUnit.ft, Value = Value * multiple, DecimalLength = DecimalLength + increaseDecimalLength }; ;
+            return new Length() { Unit = EUnit.ft, Value = Value * multiple, DecimalLength = DecimalLength + increaseDecimalLength };
         }
         public Length ToInch() {
             if (Unit == EUnit.inch)
@@ -199,7 +199,7 @@ namespace GarvaNor {
             }
             else
                 return ToMilliMetre().ToInch();
-            return new Length() { Unit = EUnit.inch, Value = Value * multiple, DecimalLength = DecimalLength + increaseDecimalLength }; ;
+            return new Length() { Unit = EUnit.inch, Value = Value * multiple, DecimalLength = DecimalLength + increaseDecimalLength };
         }
         public Length ToUnit(EUnit unit) {
             switch (unit) {
@@ -359,10 +359,10 @@ namespace GarvaNor {
         public bool ValueEquals(object obj) {
             try {
                 Length src = this.ToMilliMetre();
-                Length var = ((Length)obj).ToMilliMetre();
+                Length other = ((Length)obj).ToMilliMetre();
                 // Exact double comparison after conversion, so 1 inch and 25.4 mm can differ by
                 // floating-point error.
-                if (src.Value == var.Value) {
+                if (src.Value == other.Value) {
                     return true;
                 }
             }

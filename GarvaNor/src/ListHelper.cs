@@ -7,7 +7,7 @@ namespace GarvaNor
 {
     public static class ListHelper
     {
-        public static string ToString<T>(IEnumerable<T> items, Func<T, string> strFunc, string sperarator)
+        public static string ToString<T>(IEnumerable<T> items, Func<T, string> strFunc, string separator)
         {
             StringBuilder sb = new StringBuilder();
             if (items != null)
@@ -17,7 +17,7 @@ namespace GarvaNor
                 {
                     if (!first)
                     {
-                        sb.Append(sperarator);
+                        sb.Append(separator);
                     }
                     first = false;
                     string text = strFunc == null ? null : strFunc(item);
@@ -31,9 +31,9 @@ namespace GarvaNor
             return sb.ToString();
         }
 
-        public static string ToString<T>(IEnumerable<T> items, string sperarator)
+        public static string ToString<T>(IEnumerable<T> items, string separator)
         {
-            return ToString(items, null, sperarator);
+            return ToString(items, null, separator);
         }
 
         public static string ToString<T>(IEnumerable<T> items)

@@ -337,7 +337,7 @@ namespace GarvaNor
         /// <returns></returns>
         public static List<MotLineInfo> DoMerge(List<MotLineInfo> lines, int maxDataSize)
         {
-            List<MotLineInfo> mdlInfo = new List<MotLineInfo>();
+            List<MotLineInfo> merged = new List<MotLineInfo>();
 
             MotLineInfo last = null;
             foreach (MotLineInfo mli in lines)
@@ -359,13 +359,13 @@ namespace GarvaNor
                             }
                             else
                             {
-                                mdlInfo.Add(last);
+                                merged.Add(last);
                                 last = mli;
                             }
                         }
                         else
                         {
-                            mdlInfo.Add(last);
+                            merged.Add(last);
                             last = mli;
                         }
                     }
@@ -374,10 +374,10 @@ namespace GarvaNor
 
             if (last != null)
             {
-                mdlInfo.Add(last);
+                merged.Add(last);
             }
 
-            return mdlInfo;
+            return merged;
         }
         #endregion
 

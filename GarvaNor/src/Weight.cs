@@ -110,8 +110,8 @@ namespace GarvaNor
         /// </summary>
         public bool ValueEquals(object obj)
         {
-            Weight var = obj as Weight;
-            return var != null && Valid && var.Valid && Grams == var.Grams;
+            Weight other = obj as Weight;
+            return other != null && Valid && other.Valid && Grams == other.Grams;
         }
     }
 }

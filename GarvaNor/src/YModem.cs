@@ -265,16 +265,16 @@ namespace GarvaNor
         {
             int retry = 0;
             int b = 0;
-            bool sended = true;
+            bool resend = true;
             try
             {
                 while (true)
                 {
                     _conn.ClearRXBuffer();
 
-                    if (sended && (data != null))
+                    if (resend && (data != null))
                     {
-                        sended = false;
+                        resend = false;
                         _conn.Write(data, 0, data.Length);
                     }
 
@@ -296,7 +296,7 @@ namespace GarvaNor
                     }
                     catch (TimeoutException)
                     {
-                        sended = true;
+                        resend = true;
                         retry++;
                         TotalRetries++;
 
@@ -332,7 +332,7 @@ namespace GarvaNor
                         if (b == 0x15)
                         {
                             // NAK,需要重試
-                            sended = true;
+                            resend = true;
                             retry++;
                             TotalRetries++;
 
@@ -408,7 +408,7 @@ namespace GarvaNor
                         // 其他请求
                         else
                         {
-                            sended = true;
+                            resend = true;
                             retry++;
                             TotalRetries++;
 
@@ -472,23 +472,23 @@ namespace GarvaNor
 
         private ushort CalcCRC16(byte[] buf, int offset, int count)
         {
-            ushort CRC16 = 0;
+            ushort crc = 0;
             for (int i = 0; i < count; i++)
             {
-                CRC16 = (ushort)(CRC16 ^ (((ushort)buf[i + offset]) << 8));
+                crc = (ushort)(crc ^ (buf[i + offset] << 8));
                 for (int j = 0; j < 8; j++)
                 {
-                    if ((CRC16 & 32768) != 0)
+                    if ((crc & 32768) != 0)
                     {
-                        CRC16 = (ushort)((CRC16 << 1) ^ 4129);
+                        crc = (ushort)((crc << 1) ^ 4129);
                     }
                     else
                     {
-                        CRC16 <<= 1;
+                        crc <<= 1;
                     }
                 }
             }
-            return (CRC16);
+            return crc;
         }
 
         /// <summary>
@@ -681,7 +681,7 @@ namespace GarvaNor
                         try
                         {
                             this._conn.ReadTimeout = delay;
-                            b = (byte)this._conn.ReadByte();
+                            b = this._conn.ReadByte();
                             if (b == 0x43)
                             {
                                 break;
@@ -744,7 +744,7 @@ namespace GarvaNor
                         try
                         {
                             this._conn.ReadTimeout = delay;
-                            b = (byte)this._conn.ReadByte();
+                            b = this._conn.ReadByte();
                             break;
                         }
                         catch (TimeoutException)
@@ -861,7 +861,7 @@ namespace GarvaNor
                         try
                         {
                             this._conn.ReadTimeout = delay;
-                            b = (byte)this._conn.ReadByte();
+                            b = this._conn.ReadByte();
                             break;
                         }
                         catch (TimeoutException)
