@@ -8,7 +8,7 @@ namespace GarvaNor
         /// <summary>
         /// 超时TimeoutOccured.
         /// </summary>
-        public const string timeoutOccuredString = "Timeout occured.";
+        public const string timeoutOccurredString = "Timeout occured.";
 
         /// <summary>
         /// 连接失败.

@@ -313,7 +313,7 @@ namespace GarvaNor
                         {
                             if (addLogDG != null)
                             {
-                                addLogDG(GlobalVar.timeoutOccuredString);
+                                addLogDG(GlobalVar.timeoutOccurredString);
                             }
                             return EComResult.Timeout;
                         }
