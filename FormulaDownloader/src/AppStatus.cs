@@ -137,7 +137,7 @@ namespace FormulaDownloader
         public StopBits[] StopBitsList { get { return ComSettings.StopBitses; } }
 
         private FormulaLibrary _formLib = new FormulaLibrary();
-        private IngredientLibrary _IngreLib = new IngredientLibrary();
+        private IngredientLibrary _ingreLib = new IngredientLibrary();
         private FormulaManager _formMgr = new FormulaManager();
         private ScaleDisplay _scaleDsp = new ScaleDisplay();
         private ScaleCalibration _scaleClb = new ScaleCalibration();
@@ -150,8 +150,8 @@ namespace FormulaDownloader
         }
         public IngredientLibrary IngreLib
         {
-            get { return _IngreLib; }
-            set { SetValue(ref _IngreLib, value, "IngreLib"); }
+            get { return _ingreLib; }
+            set { SetValue(ref _ingreLib, value, "IngreLib"); }
         }
         public FormulaManager FormMgr
         {

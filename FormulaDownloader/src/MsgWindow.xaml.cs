@@ -86,11 +86,11 @@ namespace FormulaDownloader
         }
         #endregion
         private String _msg = null;
-        private String _MsgTitle = null;
+        private String _msgTitle = null;
         private bool _isTwoButton = false;
 
         public String Msg { get { return _msg; } set { SetValue(ref _msg, value, "Msg"); } }
-        public String MsgTitle { get { return _MsgTitle; } set { SetValue(ref _MsgTitle, value, "MsgTitle"); } }
+        public String MsgTitle { get { return _msgTitle; } set { SetValue(ref _msgTitle, value, "MsgTitle"); } }
         /// <summary>
         /// The two visibility properties are derived from this flag. Their names are raised with
         /// it, or the button grids would keep their old visibility.

@@ -114,7 +114,7 @@ namespace FormulaDownloader
                 try
                 {
                     int countAdd = 0;
-                    FormMgr.ClearAllSlected();
+                    FormMgr.ClearAllSelected();
                     // Add returns how many formulas were actually added, and the shortfall is
                     // reported as duplicates. For example, 5 selected and 3 added reports 3 added
                     // and 2 duplicated.

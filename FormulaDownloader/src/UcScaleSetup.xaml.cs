@@ -128,16 +128,16 @@ namespace FormulaDownloader
 				MsgWindow.ShowInfo(Window.GetWindow(this), LangHelper.GetString("txtBusyPleaseWait"));
 				return;
 			}
-			Window wind = Window.GetWindow(this);
+			Window parent = Window.GetWindow(this);
 
 			AppStat.IsSetupWriting = true;
-			wind.IsEnabled = false;
+			parent.IsEnabled = false;
 
 			Log.ClearBuffer();
 			// Only one CommWindow is kept. A visible earlier one is closed before a new one, owned
 			// by this window, is shown.
 			if (CommWindow?.IsVisible == true) CommWindow.Close();
-			CommWindow = new CommWindow() { Owner = wind };
+			CommWindow = new CommWindow() { Owner = parent };
 			CommWindow.Show();
 
 			System.Threading.Thread thread = new System.Threading.Thread(
@@ -166,7 +166,7 @@ namespace FormulaDownloader
 						_mainHandler.Post(
 							(a) =>
 							{
-								wind.IsEnabled = true;
+								parent.IsEnabled = true;
 							}, null);
 					}
 				});
@@ -180,14 +180,14 @@ namespace FormulaDownloader
 				MsgWindow.ShowInfo(Window.GetWindow(this), LangHelper.GetString("txtBusyPleaseWait"));
 				return;
 			}
-			Window wind = Window.GetWindow(this);
+			Window parent = Window.GetWindow(this);
 
 			AppStat.IsSetupReading = true;
-			wind.IsEnabled = false;
+			parent.IsEnabled = false;
 
 			Log.ClearBuffer();
 			if (CommWindow?.IsVisible == true) CommWindow.Close();
-			CommWindow = new CommWindow() { Owner = wind };
+			CommWindow = new CommWindow() { Owner = parent };
 			CommWindow.Show();
 
 			System.Threading.Thread thread = new System.Threading.Thread(
@@ -216,7 +216,7 @@ namespace FormulaDownloader
 						_mainHandler.Post(
 							(a) =>
 							{
-								wind.IsEnabled = true;
+								parent.IsEnabled = true;
 							}, null);
 					}
 				});
@@ -230,14 +230,14 @@ namespace FormulaDownloader
 				MsgWindow.ShowInfo(Window.GetWindow(this), LangHelper.GetString("txtBusyPleaseWait"));
 				return;
 			}
-			Window wind = Window.GetWindow(this);
+			Window parent = Window.GetWindow(this);
 
 			AppStat.IsVersionSyncing = true;
-			wind.IsEnabled = false;
+			parent.IsEnabled = false;
 
 			Log.ClearBuffer();
 			if (CommWindow?.IsVisible == true) CommWindow.Close();
-			CommWindow = new CommWindow() { Owner = wind };
+			CommWindow = new CommWindow() { Owner = parent };
 			CommWindow.Show();
 
 			System.Threading.Thread thread = new System.Threading.Thread(
@@ -265,7 +265,7 @@ namespace FormulaDownloader
 						_mainHandler.Post(
 							(a) =>
 							{
-								wind.IsEnabled = true;
+								parent.IsEnabled = true;
 							}, null);
 					}
 				});

@@ -13,7 +13,7 @@ namespace FormulaDownloader.Formula
     [Serializable]
     public class FormulaExport
     {
-        #region data propery
+        #region data property
         
         private AppStatus AppStat
         {

@@ -14,7 +14,7 @@ namespace FormulaDownloader.Formula
     /// </summary>
     public class FormulaLibrary : ProfileBase
     {
-        #region data propery
+        #region data property
 
         private AppStatus AppStat
         {

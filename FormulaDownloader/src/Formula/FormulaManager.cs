@@ -17,7 +17,7 @@ namespace FormulaDownloader.Formula
     [Serializable]
     public class FormulaManager : ProfileBase
     {
-        #region data propery
+        #region data property
 
         private AppStatus AppStat
         {
@@ -175,7 +175,7 @@ namespace FormulaDownloader.Formula
             return null;
         }
 
-        public void ClearAllSlected()
+        public void ClearAllSelected()
         {
             foreach(FormulaInfo form in Formulas)
             {
@@ -394,9 +394,7 @@ namespace FormulaDownloader.Formula
                     }
 
                 }
-#pragma warning disable CS0168
-                catch (Exception e)
-#pragma warning restore CS0168
+                catch (Exception)
                 {
                 }
             }

@@ -12,7 +12,7 @@ namespace FormulaDownloader.Formula
     [Serializable]
     public class IngredientExport
     {
-        #region data propery
+        #region data property
 
         private AppStatus AppStat
         {
@@ -37,10 +37,10 @@ namespace FormulaDownloader.Formula
 
         public string IngredientRemark { get; set; }
 
-        public static List<IngredientExport> ToExports(IEnumerable<IngredientLibItemInfo> ingredient)
+        public static List<IngredientExport> ToExports(IEnumerable<IngredientLibItemInfo> ingredients)
         {
             List<IngredientExport> ret = new List<IngredientExport>();
-            foreach (IngredientLibItemInfo ing in ingredient)
+            foreach (IngredientLibItemInfo ing in ingredients)
             {
                 IngredientExport export = new IngredientExport()
                 {

@@ -93,10 +93,7 @@ namespace FormulaDownloader.Formula
             }
         }
 
-        /// <summary>
-        /// The initial weight is 1.0, built as 10 scaled by one decimal place.
-        /// </summary>
-        decimal _weight = new decimal(10, 0, 0, false, 1);
+        decimal _weight = 1.0m;
 
         /// <summary>
         /// In gram

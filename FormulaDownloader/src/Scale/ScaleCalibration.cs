@@ -11,45 +11,45 @@ namespace FormulaDownloader.Scale {
         public IoBase Connection { get; set; }
 
         public void SendCalibWeight(IoBase conn, Weight weight, int timeout) {
-            string wireWeighString = "M19 " + weight.ValueString + " " + weight.UnitString;
+            string command = "M19 " + weight.ValueString + " " + weight.UnitString;
 
-            string smartReply = conn.WriteReadMeaningfulLine(wireWeighString, new[] { "M19", "ES" }, timeout);
-            var smartInfo = SicsResponseInfo.TryParseSicsResponse(smartReply);
+            string reply = conn.WriteReadMeaningfulLine(command, new[] { "M19", "ES" }, timeout);
+            var rsp = SicsResponseInfo.TryParseSicsResponse(reply);
             // Null-conditional access lets an unparseable reply fall through to the exception
             // instead of a NullReferenceException.
-            if(smartInfo?.Command != "M19" || smartInfo?.Action != SicsResponseInfo.EAction.RES) {
-                throw new Exception(smartReply);
+            if(rsp?.Command != "M19" || rsp?.Action != SicsResponseInfo.EAction.RES) {
+                throw new Exception(reply);
             }
 
         }
 
         public bool CheckApproval(IoBase conn, int timeout) {
-            string wireWeighString = "REFOIML";
+            string command = "REFOIML";
 
-            string smartReply = conn.WriteReadMeaningfulLine(wireWeighString, new[] { wireWeighString, "ES" }, timeout);
-            var smartInfo = SicsResponseInfo.TryParseSicsResponse(smartReply);
-            if(smartInfo?.Action == SicsResponseInfo.EAction.RES) {
+            string reply = conn.WriteReadMeaningfulLine(command, new[] { command, "ES" }, timeout);
+            var rsp = SicsResponseInfo.TryParseSicsResponse(reply);
+            if(rsp?.Action == SicsResponseInfo.EAction.RES) {
                 int state;
-                if(int.TryParse(smartInfo.GetParamOrDefault(0), out state)) {
+                if(int.TryParse(rsp.GetParamOrDefault(0), out state)) {
                     // Any non-zero first parameter counts as legally approved.
                     return state != 0;
                 } else {
-                    throw new Exception("Broken line " + smartReply);
+                    throw new Exception("Broken line " + reply);
                 }
             } else {
-                throw new Exception("Unknow line " + smartReply);
+                throw new Exception("Unknow line " + reply);
             }
         }
 
         public void StartCalib(IoBase conn, int timeout) {
-            string wireWeighString = "C 1";
+            string command = "C 1";
 
-            string smartReply = conn.WriteReadMeaningfulLine(wireWeighString, new[] { wireWeighString, "ES" }, timeout);
-            var smartInfo = SicsResponseInfo.TryParseSicsResponse(smartReply);
+            string reply = conn.WriteReadMeaningfulLine(command, new[] { command, "ES" }, timeout);
+            var rsp = SicsResponseInfo.TryParseSicsResponse(reply);
             // The scale must acknowledge with the begin mark in the third part before
             // WaitCalibResult is called.
-            if(smartInfo == null || smartInfo.GetPartOrDefault(2) != smartInfo.MarkBegin) {
-                throw new Exception(smartReply);
+            if(rsp == null || rsp.GetPartOrDefault(2) != rsp.MarkBegin) {
+                throw new Exception(reply);
             }
         }
 
@@ -63,16 +63,16 @@ namespace FormulaDownloader.Scale {
                 // Nothing is written here; the loop only reads lines prefixed by the "C 1" echo,
                 // with timeout -1, so it blocks until the scale reports.
                 string wireInfo = conn.WriteReadMeaningfulLine(null, sendLines, -1);
-                var smartInfo = SicsResponseInfo.TryParseSicsResponse(wireInfo);
+                var rsp = SicsResponseInfo.TryParseSicsResponse(wireInfo);
                 // A reply whose third part is the ACK mark ends calibration successfully; the
                 // failed mark aborts it; any other part is passed to onInfo as a progress message.
-                if(smartInfo.GetPartOrDefault(2) == smartInfo.MarkACK) {
-                    return; // Pomyślnie zakończono kalibrację
-                } else if(smartInfo.GetPartOrDefault(2) == smartInfo.MarkFailed) {
+                if(rsp.GetPartOrDefault(2) == rsp.MarkACK) {
+                    return; // Calibration finished successfully.
+                } else if(rsp.GetPartOrDefault(2) == rsp.MarkFailed) {
                     throw new Exception(wireInfo);
                 } else {
                     if(onInfo != null) {
-                        onInfo(smartInfo.GetPartOrDefault(2));
+                        onInfo(rsp.GetPartOrDefault(2));
                     }
                 }
             }

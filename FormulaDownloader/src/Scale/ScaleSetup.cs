@@ -10,7 +10,7 @@ namespace FormulaDownloader.Scale
     /// </summary>
     public class ScaleSetup : ProfileBase
     {
-        #region data propery
+        #region data property
 
         private AppStatus AppStat
         {
