@@ -108,7 +108,7 @@ namespace FormulaDownloader
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // The filter box gets focus so the user can type a search at once.
-            this.UcForms.TbFilter.Focus();
+            this.UcIngredients.TbFilter.Focus();
         }
 
         /// <summary>

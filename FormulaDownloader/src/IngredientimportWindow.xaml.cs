@@ -111,10 +111,10 @@ namespace FormulaDownloader
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            this.UcForms.TbFilter.Focus();
+            this.UcIngredients.TbFilter.Focus();
             // Every row starts selected, so importing everything takes one click. The user
             // deselects rows to exclude them.
-            UcForms.DgRecords.SelectAll();
+            UcIngredients.DgRecords.SelectAll();
         }
 
         /// <summary>
